@@ -1,0 +1,57 @@
+-- Database ixsanor: the tables that Data/DbHelper.cs reads and writes, and the first administrator.
+CREATE TABLE IF NOT EXISTS "Users" (
+    "Id" serial PRIMARY KEY,
+    "Login" text,
+    "Password" text,
+    "FullName" text,
+    "Role" text,
+    "BirthYear" integer,
+    "PhotoData" bytea
+);
+
+CREATE TABLE IF NOT EXISTS "Games" (
+    "Id" serial PRIMARY KEY,
+    "Title" text,
+    "Category" text,
+    "Genre" text,
+    "Theme" text,
+    "AgeLimit" integer,
+    "Description" text,
+    "IsExclusive" boolean,
+    "RentPrice" numeric,
+    "PhotoData" bytea
+);
+
+CREATE TABLE IF NOT EXISTS "GameSessions" (
+    "Id" serial PRIMARY KEY,
+    "StartTime" timestamp,
+    "MasterId" integer REFERENCES "Users" ON DELETE CASCADE,
+    "MinPlayers" integer,
+    "MaxPlayers" integer,
+    "GamesList" text
+);
+
+CREATE TABLE IF NOT EXISTS "SessionRegistrations" (
+    "SessionId" integer REFERENCES "GameSessions" ON DELETE CASCADE,
+    "UserId" integer REFERENCES "Users" ON DELETE CASCADE
+);
+
+CREATE TABLE IF NOT EXISTS "Tournaments" (
+    "Id" serial PRIMARY KEY,
+    "EventDateTime" timestamp,
+    "AgeLimit" integer,
+    "GameId" integer REFERENCES "Games" ON DELETE CASCADE,
+    "Price" numeric,
+    "MasterId" integer REFERENCES "Users" ON DELETE CASCADE
+);
+
+CREATE TABLE IF NOT EXISTS "TournamentRegistrations" (
+    "TournamentId" integer REFERENCES "Tournaments" ON DELETE CASCADE,
+    "UserId" integer REFERENCES "Users" ON DELETE CASCADE,
+    "PlayerFullName" text,
+    "PlayerAge" integer
+);
+
+INSERT INTO "Users" ("Login", "Password", "FullName", "Role", "BirthYear")
+SELECT 'admin', 'admin', 'Иванов Иван Иванович', 'Администратор', 1990
+WHERE NOT EXISTS (SELECT 1 FROM "Users" WHERE "Login" = 'admin');
