@@ -20,7 +20,7 @@ namespace IxsaNor
 
             // Красивый формат обращения: Имя Фамилия
             string[] nameParts = user.FullName.Split(' ');
-            string displayName = nameParts.Length >= 2 ? $"{nameParts[0]} {nameParts[1]}" : user.FullName;
+            string displayName = nameParts.Length >= 2 ? $"{nameParts[1]} {nameParts[0]}" : user.FullName;
 
             MessageBox.Show($"Добро пожаловать, {displayName}!\nВаша роль в системе: {user.Role}.", "Успешная авторизация", MessageBoxButton.OK, MessageBoxImage.Information);
             new MainWindow(user).Show();
