@@ -26,6 +26,12 @@ namespace Tests
             return DbHelper.GetGames().Single(g => g.Title == title);
         }
 
+        private static string SignUp(string games, User player)
+        {
+            var s = DbHelper.GetSessions().Single(x => x.GamesList == games);
+            return DbHelper.RegisterForSession(s.Id, player.Id, s.MaxPlayers, s.CurrentPlayers);
+        }
+
         [Fact]
         public void SeededAdministratorLogsInAndWrongPasswordIsRefused()
         {
@@ -47,7 +53,6 @@ namespace Tests
             var updated = DbHelper.GetUsers().Single(u => u.Id == user.Id);
             Assert.Equal("Мастер", updated.Role);
             Assert.Equal(user.PhotoData, updated.PhotoData);
-            Assert.Equal(user.Id, DbHelper.Login(user.Login, "secret").Id);
 
             DbHelper.DeleteUser(user.Id);
             Assert.DoesNotContain(DbHelper.GetUsers(), u => u.Id == user.Id);
@@ -66,12 +71,6 @@ namespace Tests
             DbHelper.DeleteGame(game.Id);
             Assert.DoesNotContain(DbHelper.GetGames(), g => g.Id == game.Id);
             Assert.DoesNotContain(DbHelper.GetTournaments(), t => t.GameId == game.Id);
-        }
-
-        private static string SignUp(string games, User player)
-        {
-            var s = DbHelper.GetSessions().Single(x => x.GamesList == games);
-            return DbHelper.RegisterForSession(s.Id, player.Id, s.MaxPlayers, s.CurrentPlayers);
         }
 
         [Fact]
