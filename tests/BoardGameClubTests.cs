@@ -26,9 +26,11 @@ namespace Tests
             return DbHelper.GetGames().Single(g => g.Title == title);
         }
 
+        private static GameSession Session(string games) => DbHelper.GetSessions().Single(s => s.GamesList == games);
+
         private static string SignUp(string games, User player)
         {
-            var s = DbHelper.GetSessions().Single(x => x.GamesList == games);
+            var s = Session(games);
             return DbHelper.RegisterForSession(s.Id, player.Id, s.MaxPlayers, s.CurrentPlayers);
         }
 
@@ -79,12 +81,12 @@ namespace Tests
             var master = NewUser("Мастер");
             string games = "Игры " + Guid.NewGuid();
             DbHelper.AddSession(DateTime.Now.AddDays(1), master.Id, 1, 2, games);
-            var session = DbHelper.GetSessions().Single(s => s.GamesList == games);
+            var session = Session(games);
             Assert.Equal((master.Id, "Сидоров Сидор Сидорович", 1, 2, 0), (session.MasterId, session.MasterName, session.MinPlayers, session.MaxPlayers, session.CurrentPlayers));
 
             var player = NewUser("Игрок");
             Assert.Equal("Успешно! Вы записаны на игротеку.", SignUp(games, player));
-            Assert.Equal(1, DbHelper.GetSessions().Single(s => s.GamesList == games).CurrentPlayers);
+            Assert.Equal(1, Session(games).CurrentPlayers);
             Assert.Equal("Отказ: вы уже зарегистрированы на эту игротеку.", SignUp(games, player));
             Assert.Equal("Успешно! Вы записаны на игротеку.", SignUp(games, NewUser("Игрок")));
             Assert.Equal("Отказ: достигнуто максимальное количество участников игротеки.", SignUp(games, NewUser("Игрок")));
