@@ -23,6 +23,7 @@ namespace Tests
             var logged = DbHelper.Login(user.Login, "secret");
             Assert.NotNull(logged);
             Assert.Equal(user.Id, logged.Id);
+            Assert.NotEqual("secret", logged.Password);
             Assert.Equal(("Петров Пётр", "+7 900 123-45-67", "ул. Ленина, д. 1, кв. 2"), (logged.FullName, logged.Phone, logged.Address));
         }
 

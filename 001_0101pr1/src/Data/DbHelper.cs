@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using _0101pr1.Models;
 using Npgsql;
 
@@ -13,17 +14,30 @@ namespace _0101pr1.Data
         {
             using var conn = new NpgsqlConnection(ConnStr);
             conn.Open();
-            string sql = "SELECT \"Id\", \"Login\", \"Password\", \"FullName\", \"Phone\", \"Address\" FROM \"Users\" WHERE \"Login\"=@l AND \"Password\"=@p";
+            string sql = "SELECT \"Id\", \"Login\", \"Password\", \"FullName\", \"Phone\", \"Address\" FROM \"Users\" WHERE \"Login\"=@l";
             using var cmd = new NpgsqlCommand(sql, conn);
             cmd.Parameters.AddWithValue("l", login);
-            cmd.Parameters.AddWithValue("p", password);
             using var r = cmd.ExecuteReader();
-            if (r.Read()) return new User
+            if (r.Read() && VerifyPassword(password, r.GetString(2))) return new User
             {
                 Id = r.GetInt32(0), Login = r.GetString(1), Password = r.GetString(2),
                 FullName = r.GetString(3), Phone = r.GetString(4), Address = r.GetString(5)
             };
             return null;
+        }
+
+        // Пароль хранится как "соль:хеш" (PBKDF2-SHA512), в Base64
+        private static string HashPassword(string password)
+        {
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA512, 32));
+        }
+
+        private static bool VerifyPassword(string password, string stored)
+        {
+            string[] parts = stored.Split(':');
+            return parts.Length == 2 && CryptographicOperations.FixedTimeEquals(Convert.FromBase64String(parts[1]),
+                Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[0]), 100000, HashAlgorithmName.SHA512, 32));
         }
 
         public static bool IsLoginTaken(string login)
@@ -42,7 +56,7 @@ namespace _0101pr1.Data
             string sql = "INSERT INTO \"Users\" (\"Login\", \"Password\", \"FullName\", \"Phone\", \"Address\") VALUES (@l, @p, @fn, @ph, @ad) RETURNING \"Id\"";
             using var cmd = new NpgsqlCommand(sql, conn);
             cmd.Parameters.AddWithValue("l", u.Login);
-            cmd.Parameters.AddWithValue("p", u.Password);
+            cmd.Parameters.AddWithValue("p", HashPassword(u.Password));
             cmd.Parameters.AddWithValue("fn", u.FullName);
             cmd.Parameters.AddWithValue("ph", u.Phone);
             cmd.Parameters.AddWithValue("ad", u.Address);
