@@ -48,13 +48,16 @@ namespace Tests
             var user = NewUser("Игрок");
             Assert.Equal(0, user.BirthYear);
             Assert.Null(user.PhotoData);
+            Assert.NotEqual("secret", user.Password);
 
             user.Role = "Мастер";
+            user.Password = "";
             user.PhotoData = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0, 255 };
             DbHelper.SaveUser(user);
             var updated = DbHelper.GetUsers().Single(u => u.Id == user.Id);
             Assert.Equal("Мастер", updated.Role);
             Assert.Equal(user.PhotoData, updated.PhotoData);
+            Assert.Equal(user.Id, DbHelper.Login(user.Login, "secret").Id);
 
             DbHelper.DeleteUser(user.Id);
             Assert.DoesNotContain(DbHelper.GetUsers(), u => u.Id == user.Id);

@@ -137,7 +137,7 @@ namespace IxsaNor
             if (_editingUser == null) return;
             UFullName.Text = _editingUser.FullName;
             ULogin.Text = _editingUser.Login;
-            UPass.Text = _editingUser.Password;
+            UPass.Text = "";
             URole.Text = _editingUser.Role;
             _tempUserPhoto = _editingUser.PhotoData;
             UserPhotoPreview.Source = _editingUser.PhotoSource;

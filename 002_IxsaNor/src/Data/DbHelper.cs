@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using Npgsql;
 using IxsaNor.Models;
 
@@ -14,15 +15,14 @@ namespace IxsaNor.Data
             using (var conn = new NpgsqlConnection(ConnStr))
             {
                 conn.Open();
-                using (var cmd = new NpgsqlCommand("SELECT \"Id\", \"Login\", \"Password\", \"FullName\", \"Role\", \"BirthYear\", \"PhotoData\" FROM \"Users\" WHERE \"Login\"=@l AND \"Password\"=@p", conn))
+                using (var cmd = new NpgsqlCommand("SELECT \"Id\", \"Login\", \"Password\", \"FullName\", \"Role\", \"BirthYear\", \"PhotoData\" FROM \"Users\" WHERE \"Login\"=@l", conn))
                 {
                     cmd.Parameters.AddWithValue("l", login);
-                    cmd.Parameters.AddWithValue("p", password);
                     using (var r = cmd.ExecuteReader())
                     {
-                        if (r.Read())
+                        while (r.Read())
                         {
-                            return new User
+                            if (VerifyPassword(password, r.GetString(2))) return new User
                             {
                                 Id = r.GetInt32(0),
                                 Login = r.GetString(1),
@@ -37,6 +37,20 @@ namespace IxsaNor.Data
                 }
             }
             return null;
+        }
+
+        // Пароль хранится как "соль:хеш" (PBKDF2-SHA512), в Base64
+        private static string HashPassword(string password)
+        {
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA512, 32));
+        }
+
+        private static bool VerifyPassword(string password, string stored)
+        {
+            string[] parts = stored.Split(':');
+            return parts.Length == 2 && CryptographicOperations.FixedTimeEquals(Convert.FromBase64String(parts[1]),
+                Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[0]), 100000, HashAlgorithmName.SHA512, 32));
         }
 
         public static List<User> GetUsers()
@@ -75,13 +89,14 @@ namespace IxsaNor.Data
                 conn.Open();
                 string sql = u.Id == 0
                     ? "INSERT INTO \"Users\" (\"Login\", \"Password\", \"FullName\", \"Role\", \"BirthYear\", \"PhotoData\") VALUES (@l, @p, @fn, @r, @by, @ph)"
-                    : "UPDATE \"Users\" SET \"Login\"=@l, \"Password\"=@p, \"FullName\"=@fn, \"Role\"=@r, \"BirthYear\"=@by, \"PhotoData\"=@ph WHERE \"Id\"=@id";
+                    : "UPDATE \"Users\" SET \"Login\"=@l, \"Password\"=COALESCE(@p, \"Password\"), \"FullName\"=@fn, \"Role\"=@r, \"BirthYear\"=@by, \"PhotoData\"=@ph WHERE \"Id\"=@id";
                 
                 using (var cmd = new NpgsqlCommand(sql, conn))
                 {
                     if (u.Id != 0) cmd.Parameters.AddWithValue("id", u.Id);
                     cmd.Parameters.AddWithValue("l", u.Login);
-                    cmd.Parameters.AddWithValue("p", u.Password);
+                    // пустой пароль при изменении пользователя оставляет прежний
+                    cmd.Parameters.AddWithValue("p", u.Id != 0 && u.Password == "" ? DBNull.Value : (object)HashPassword(u.Password));
                     cmd.Parameters.AddWithValue("fn", u.FullName);
                     cmd.Parameters.AddWithValue("r", u.Role);
                     cmd.Parameters.AddWithValue("by", u.BirthYear);

@@ -52,6 +52,10 @@ CREATE TABLE IF NOT EXISTS "TournamentRegistrations" (
     "PlayerAge" integer
 );
 
+-- The administrator admin / admin; passwords are kept as "salt:hash" (DbHelper.HashPassword)
 INSERT INTO "Users" ("Login", "Password", "FullName", "Role", "BirthYear")
-SELECT 'admin', 'admin', 'Иванов Иван Иванович', 'Администратор', 1990
+SELECT 'admin', 'wtepW8ex7nT29BzOWIkGXg==:arJ2/lapJO5hrGtvuRQRNUnU7JECSPs5yyVBIYKqAvg=', 'Иванов Иван Иванович', 'Администратор', 1990
 WHERE NOT EXISTS (SELECT 1 FROM "Users" WHERE "Login" = 'admin');
+
+-- An administrator seeded by an earlier version with the password in plain text gets its hash
+UPDATE "Users" SET "Password" = 'wtepW8ex7nT29BzOWIkGXg==:arJ2/lapJO5hrGtvuRQRNUnU7JECSPs5yyVBIYKqAvg=' WHERE "Login" = 'admin' AND "Password" = 'admin';
